@@ -90,7 +90,7 @@ public static class BusbarCalculator
         // strict.
         var governing = shortCircuitMin > areaFromCurrent
             ? BusbarGoverning.ShortCircuit
-            : BusbarGoverning.Current;
+            : BusbarGoverning.Continuous;
 
         var bar = "";
         var barArea = 0.0;

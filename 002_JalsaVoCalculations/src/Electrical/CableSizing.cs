@@ -1,32 +1,5 @@
 namespace JalsaVo.Calculations.Electrical;
 
-public enum PhaseSystem
-{
-    Monofasico,
-    Bifasico,
-    ThreePhase,
-}
-
-public enum ConductorMaterial
-{
-    Cobre,
-    Aluminio,
-}
-
-public enum Insulation
-{
-    PVC,
-    PEX95C,
-    XLPE,
-}
-
-public enum CableGoverning
-{
-    VoltageDrop,
-    ShortCircuit,
-    Ampacity,
-}
-
 public sealed record CableSizingInput
 {
     public PhaseSystem System { get; init; } = PhaseSystem.ThreePhase;

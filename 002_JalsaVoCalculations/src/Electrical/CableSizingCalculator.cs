@@ -1,5 +1,3 @@
-using JalsaVo.Core.Models;
-
 namespace JalsaVo.Calculations.Electrical;
 
 /// <summary>
@@ -180,7 +178,7 @@ public static class CableSizingCalculator
             ? CableGoverning.VoltageDrop
             : chosenIdx == seFaultIndex.Value && seFaultIndex.Value > seCurrentIndex.Value && seFaultIndex.Value >= seVoltageDropIndex.Value
                 ? CableGoverning.ShortCircuit
-                : CableGoverning.Current;
+                : CableGoverning.Ampacity;
 
         // Recomputed at the chosen section so the reported drop matches the returned size rather
         // than the smallest drop-passing one.

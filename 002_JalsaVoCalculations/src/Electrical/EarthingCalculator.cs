@@ -1,5 +1,3 @@
-using JalsaVo.Core.Models;
-
 namespace JalsaVo.Calculations.Electrical;
 
 public sealed record EarthingInput
