@@ -130,7 +130,7 @@ public partial class App : Application
         }
         if (fe.XamlRoot == null) return;
 
-        await Profile.ProfileDialog.ShowAsync(fe.XamlRoot, key, dismissible: true);
+        await Profile.ProfileDialog.ShowAsync(fe.XamlRoot, key, firstRun: true);
     }
 
     // Wire the instant-revocation stream and the periodic safety heartbeat.

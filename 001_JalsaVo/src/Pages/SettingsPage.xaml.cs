@@ -33,7 +33,7 @@ public sealed partial class SettingsPage : Page
 
     private async void EditProfile_Click(object sender, RoutedEventArgs e)
     {
-        var saved = await ProfileDialog.ShowAsync(XamlRoot, App.License.CachedKey, force: false);
+        var saved = await ProfileDialog.ShowAsync(XamlRoot, App.License.CachedKey, firstRun: false);
         if (!saved) return;
         LoadProfile();
         ProfileBar.Severity = InfoBarSeverity.Success;

@@ -1,4 +1,3 @@
-using JalsaVo.Config;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

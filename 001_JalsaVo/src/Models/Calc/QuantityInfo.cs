@@ -1,4 +1,3 @@
-using JalsaVo.Core;
 
 namespace JalsaVo.Models.Calc;
 

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
+using Path = System.IO.Path;
 
 namespace JalsaVo.Pages.Calc;
 
@@ -149,7 +150,7 @@ public sealed partial class CalculatorPage : Page
                 Button pullButton = null;
                 // Only fields that accept a quantity get a header with a button for pulling pinned
                 // values.
-                object header = field.Accepts == QuantityKind.None
+                object header = field.Accepts == Quantity.None
                     ? field.Label
                     : BuildLinkableHeader(field.Label, out pullButton);
                 var box = new NumberBox
@@ -501,7 +502,7 @@ public sealed partial class CalculatorPage : Page
         grid.Children.Add(value);
 
         // Reusable values: just pin them, or send them to another tool
-        if (row.Quantity != QuantityKind.None && !double.IsNaN(row.RawValue) && !double.IsInfinity(row.RawValue))
+        if (row.Quantity != Quantity.None && !double.IsNaN(row.RawValue) && !double.IsInfinity(row.RawValue))
         {
             var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 2, Margin = new Thickness(10, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
 

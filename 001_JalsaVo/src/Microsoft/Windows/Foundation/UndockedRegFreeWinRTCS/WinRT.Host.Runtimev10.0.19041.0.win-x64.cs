@@ -1,7 +1,7 @@
 #pragma warning disable
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
 {
-    using System.Runtime.InteropServices;
+    using global::System.Runtime.InteropServices;
 
     internal static class NativeMethods
     {
