@@ -21,8 +21,8 @@ public sealed class UpdateChecker
         {
             var url = $"{LicenseConfig.ResolvePlatformBaseUrl()}/api/v1/mt-store-manager/version";
             using var req = new HttpRequestMessage(HttpMethod.Get, url);
-            req.Headers.Add("x-app-key", "<app-key>");
-            req.Headers.Add("x-app-id", "<app-id>");
+            req.Headers.Add("x-app-key", LicenseConfig.AppKey);
+            req.Headers.Add("x-app-id", LicenseConfig.AppId);
             using var resp = await Http.SendAsync(req);
             var body = await resp.Content.ReadAsStringAsync();
             // A body that is not a JSON object, such as an array or a bare value, counts as no
