@@ -2,6 +2,7 @@ using JalsaVo.Calc;
 using JalsaVo.History;
 using JalsaVo.Models.Calc;
 using JalsaVo.Reporting;
+using JalsaVo.Services;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
