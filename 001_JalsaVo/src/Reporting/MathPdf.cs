@@ -19,7 +19,7 @@ internal static class MathPdf
     private static readonly string Times = char.ConvertFromUtf32(0x00D7);
     private static readonly string Minus = char.ConvertFromUtf32(0x2212);
 
-    private static readonly Regex SeparatorRx = new(@"\s(=|>=|<=|->|;)\s", RegexOptions.Compiled);
+    internal static readonly Regex SeparatorRx = new(@"\s(=|>=|<=|->|;)\s", RegexOptions.Compiled);
     private static readonly Regex TrailingUnitRx = new(
         @"^(?<expr>.*\S)\s+(?<unit>[A-Za-z%][A-Za-z0-9%/().]*)$", RegexOptions.Compiled);
     private static readonly Regex StatusTagRx = new(
@@ -28,7 +28,7 @@ internal static class MathPdf
     /// <summary>
     /// Wraps a parsed quantity together with its uppercased OK/FAIL tag.
     /// </summary>
-    private sealed class TaggedNode : MathNode
+    internal sealed class TaggedNode : MathNode
     {
         public required MathNode Inner { get; init; }
         public required string Tag { get; init; }
@@ -83,7 +83,7 @@ internal static class MathPdf
     }
 
     /// <summary>Parses a trailing quantity (value and unit) into a unit node, tagged OK/FAIL when present.</summary>
-    private static MathNode? Parse(string chunk)
+    internal static MathNode? Parse(string chunk)
     {
         chunk = chunk.Trim();
         if (chunk.Length == 0) return null;

@@ -1,16 +1,16 @@
 using JalsaVo.Models.Calc;
+using JalsaVo.Reporting;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using System.Text.RegularExpressions;
 
 namespace JalsaVo.Pages.Calc;
 
 /// <summary>
 /// On-screen twin of Reporting/MathPdf: lays a calculation line out as math (stacked fractions,
-/// raised powers, roots under a bar). Only strings and regexes are static, so
-/// <see cref="IsEquation"/> runs where no window can.
+/// raised powers, roots under a bar), split and parsed by MathPdf's own rules. Only strings are
+/// static, so <see cref="IsEquation"/> runs where no window can.
 /// </summary>
 public static class MathRenderer
 {
@@ -18,28 +18,15 @@ public static class MathRenderer
     private static readonly string Times = char.ConvertFromUtf32(0x00D7);
     private static readonly string Minus = char.ConvertFromUtf32(0x2212);
 
-    // The same rules as MathPdf.
-    private static readonly Regex SeparatorRx = new(@"\s(=|>=|<=|->|;)\s", RegexOptions.Compiled);
-    private static readonly Regex TrailingUnitRx = new(
-        @"^(?<expr>.*\S)\s+(?<unit>[A-Za-z%][A-Za-z0-9%/().]*)$", RegexOptions.Compiled);
-    private static readonly Regex StatusTagRx = new(
-        @"\s*\((?<tag>OK|FAIL)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-
-    private sealed class TaggedNode : MathNode
-    {
-        public required MathNode Inner { get; init; }
-        public required string Tag { get; init; }
-    }
-
     /// <summary>
     /// True when <see cref="RenderStep"/> would lay the text out as math: a relation whose first
     /// line parses, or a quantity that holds an operator. "1.2 m" or "PVC insulated" stay prose.
     /// </summary>
     public static bool IsEquation(string text)
     {
-        var parts = SeparatorRx.Split(text);
-        if (parts.Length > 1) return Parse(parts[0]) != null && Parse(parts[2]) != null;
-        return Parse(text) is { } node && HasOperator(node);
+        var parts = MathPdf.SeparatorRx.Split(text);
+        if (parts.Length > 1) return MathPdf.Parse(parts[0]) != null && MathPdf.Parse(parts[2]) != null;
+        return MathPdf.Parse(text) is { } node && HasOperator(node);
     }
 
     private static bool HasOperator(MathNode node) => node switch
@@ -48,14 +35,14 @@ public static class MathRenderer
         NegNode n => HasOperator(n.Operand),
         ParenNode p => HasOperator(p.Inner),
         UnitNode u => HasOperator(u.Value),
-        TaggedNode t => HasOperator(t.Inner),
+        MathPdf.TaggedNode t => HasOperator(t.Inner),
         _ => false,
     };
 
     /// <summary>One calc line: [lhs] [sep] [rhs], later separators on indented lines beneath.</summary>
     public static FrameworkElement RenderStep(string expression, double fontSize)
     {
-        var parts = SeparatorRx.Split(expression);
+        var parts = MathPdf.SeparatorRx.Split(expression);
         var column = new StackPanel { Spacing = 2 };
         if (parts.Length == 1)
         {
@@ -71,8 +58,8 @@ public static class MathRenderer
     private static FrameworkElement Line(string? sep, string rhs, bool indent, double size, string? lhs = null)
     {
         var margin = new Thickness(indent ? 12 : 0, 0, 0, 0);
-        var lhsNode = lhs == null ? null : Parse(lhs);
-        var rhsNode = Parse(rhs);
+        var lhsNode = lhs == null ? null : MathPdf.Parse(lhs);
+        var rhsNode = MathPdf.Parse(rhs);
         // A part that does not parse puts the whole line down as plain text.
         if (lhs != null && lhsNode == null || rhsNode == null)
         {
@@ -97,27 +84,6 @@ public static class MathRenderer
         return row;
     }
 
-    /// <summary>Parses a chunk into a tree: an (OK)/(FAIL) tag last, then a trailing unit.</summary>
-    private static MathNode? Parse(string chunk)
-    {
-        chunk = chunk.Trim();
-        if (chunk.Length == 0) return null;
-        var tag = StatusTagRx.Match(chunk);
-        if (tag.Success)
-        {
-            var inner = Parse(StatusTagRx.Replace(chunk, ""));
-            return inner == null ? null : new TaggedNode { Inner = inner, Tag = tag.Groups["tag"].Value.ToUpperInvariant() };
-        }
-        var m = TrailingUnitRx.Match(chunk);
-        if (m.Success)
-        {
-            var value = MathParser.Parse(m.Groups["expr"].Value);
-            if (value != null)
-                return new UnitNode { Value = value, Unit = m.Groups["unit"].Value };
-        }
-        return MathParser.Parse(chunk);
-    }
-
     private static FrameworkElement Render(MathNode node, double size)
     {
         switch (node)
@@ -130,7 +96,7 @@ public static class MathRenderer
                 var unit = Text(u.Unit, size, new Thickness(3, 0, 0, 0));
                 unit.Foreground = Resource("TextFillColorSecondaryBrush");
                 return Row(Render(u.Value, size), unit);
-            case TaggedNode t:
+            case MathPdf.TaggedNode t:
                 var tag = Text(t.Tag, size * 0.85, new Thickness(6, 0, 0, 0));
                 tag.FontWeight = FontWeights.Bold;
                 tag.Foreground = Resource(t.Tag == "OK" ? "SystemFillColorSuccessBrush" : "SystemFillColorCriticalBrush");
