@@ -202,9 +202,9 @@ public sealed class OneDriveClient
     {
         var token = await GetTokenAsync(ownerWindow);
 
-        // The file is opened for reading while Excel may still hold it; an IOException here is
-        // what the session's retry loop catches.
-        await using var fs = File.OpenRead(srcPath);
+        // Excel keeps the open workbook open for writing, so reading must share write access; an
+        // IOException here (the file mid-save) is what the session's retry loop catches.
+        await using var fs = File.Open(srcPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         using var content = new StreamContent(fs);
         content.Headers.ContentType = new MediaTypeHeaderValue(
             "application/octet-stream");

@@ -117,9 +117,11 @@ public sealed class SheetSession : IAsyncDisposable
             {
                 try
                 {
+                    // Taken before the upload, so a save made while it runs still counts as unsent.
+                    var started = DateTime.UtcNow;
                     await _client.UploadAsync(_item, _localPath, _owner);
                     // Used at dispose to decide whether the local file has unsent changes.
-                    _lastUploadUtc = DateTime.UtcNow;
+                    _lastUploadUtc = started;
                     Status?.Invoke($"Saved to OneDrive • {DateTime.Now:HH:mm:ss}");
                     return;
                 }
