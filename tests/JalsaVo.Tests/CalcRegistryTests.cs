@@ -2,6 +2,8 @@ using JalsaVo.Calc;
 using JalsaVo.Calculations.Electrical;
 using JalsaVo.Calculations.Mechanical;
 using JalsaVo.Models.Calc;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace JalsaVo.Tests;
 
@@ -115,5 +117,44 @@ public class CalcRegistryTests
         Assert.Equal(["fan", "heat-loss"], Tools(Quantity.AirflowM3h, "duct"));
         Assert.Equal(["fan"], Tools(Quantity.StaticPressurePa, "duct"));
         Assert.Equal(["pump"], Tools(Quantity.PumpHeadM, "chilled-pipe"));
+    }
+
+    /// <summary>The value of a step's math, as MathParser reads it; NaN for what it cannot name.</summary>
+    private static double Eval(MathNode? n) => n switch
+    {
+        NumberNode x => double.Parse(x.Text.TrimEnd('%'), CultureInfo.InvariantCulture),
+        IdentNode { Text: "π" } => Math.PI,
+        UnitNode u => Eval(u.Value),
+        ParenNode p => Eval(p.Inner),
+        NegNode m => -Eval(m.Operand),
+        BinaryNode b => b.Op switch
+        {
+            '+' => Eval(b.Left) + Eval(b.Right), '-' => Eval(b.Left) - Eval(b.Right), '*' => Eval(b.Left) * Eval(b.Right),
+            '/' => Eval(b.Left) / Eval(b.Right), _ => Math.Pow(Eval(b.Left), Eval(b.Right)),
+        },
+        FuncNode f => f.Name switch
+        {
+            "sqrt" => Math.Sqrt(Eval(f.Arg)), "exp" => Math.Exp(Eval(f.Arg)), "ln" => Math.Log(Eval(f.Arg)), "log10" => Math.Log10(Eval(f.Arg)),
+            "tan" => Math.Tan(Eval(f.Arg)), "acos" => Math.Acos(Eval(f.Arg)), "ceil" => Math.Ceiling(Eval(f.Arg)),
+            "max" => f.Args.Max(Eval), _ => double.NaN,
+        },
+        _ => double.NaN,
+    };
+
+    [Fact]
+    public void Each_step_works_out_to_the_figure_it_shows()
+    {
+        foreach (var (id, _) in CalcRegistry.All())
+            foreach (var step in Run(id).Steps)
+            {
+                // "lhs = working = 9.6 mohm": each working before an "=" against the figure after it.
+                var parts = step.Expression.Split(" = ");
+                for (var i = 1; i + 1 < parts.Length; i++)
+                {
+                    var working = Eval(MathParser.Parse(Regex.Split(parts[i], " (?:>=|<=|->) ")[^1]));
+                    var shown = double.Parse(parts[i + 1].Split(' ')[0], CultureInfo.InvariantCulture);
+                    Assert.True(Math.Abs(working - shown) <= 0.015 * Math.Abs(shown), $"{id}: {step.Expression}");
+                }
+            }
     }
 }

@@ -116,11 +116,11 @@ public static partial class CalcRegistry
                     .Add("Peak factor κ", $"{r.PeakFactorKappa:0.###}")
                     .Add("Total impedance Zk", $"{r.TotalImpedanceOhm * 1000:0.###} mΩ")
                     .AddLinked("Transformer full-load current", r.FullLoadCurrentA, Quantity.CurrentA, format: "0.#")
-                    .Step("Transformer impedance", Invariant($"Z_T = {c.Num("z")} / 100 * {c.Num("v")}^2 / ({c.Num("kva")} * 1000) = {r.TransformerImpedanceOhm * 1000:0.###} mohm"));
+                    .Step("Transformer impedance", Invariant($"Z_T = {c.Num("z")} / 100 * {c.Num("v")}^2 / {c.Num("kva")} = {r.TransformerImpedanceOhm * 1000:0.###} mohm"));
                 if (r.SourceImpedanceOhm > 0)
-                    o.Step("Upstream network impedance", Invariant($"Z_Q = {c.Num("c")} * {c.Num("v")}^2 / ({c.Num("mva")} * 10^6) = {r.SourceImpedanceOhm * 1000:0.###} mohm"));
+                    o.Step("Upstream network impedance", Invariant($"Z_Q = {c.Num("c")} * {c.Num("v")}^2 / ({c.Num("mva")} * 10^3) = {r.SourceImpedanceOhm * 1000:0.###} mohm"));
                 o.Step("Total impedance", Invariant($"Z_k = sqrt({r.ResistanceOhm * 1000:0.####}^2 + {r.ReactanceOhm * 1000:0.####}^2) = {r.TotalImpedanceOhm * 1000:0.###} mohm"))
-                 .Step("Network current", Invariant($"I_k'' = {c.Num("c")} * {c.Num("v")} / (sqrt(3) * {r.TotalImpedanceOhm:0.######}) = {net:0.##} kA"));
+                 .Step("Network current", Invariant($"I_k'' = {c.Num("c")} * {c.Num("v")} / (sqrt(3) * {r.TotalImpedanceOhm * 1000:0.###}) = {net:0.##} kA"));
                 if (r.MotorContributionKa > 0)
                     o.Step("With motor contribution", Invariant($"I_k'' = {net:0.##} + {r.MotorContributionKa:0.##} = {r.InitialSymmetricalKa:0.##} kA"));
                 o.Step("Peak factor", Invariant($"κ = 1.02 + 0.98 * exp(-3 / {r.ReactanceOhm / r.ResistanceOhm:0.##}) = {r.PeakFactorKappa:0.###}"))
