@@ -19,6 +19,7 @@ internal static class TestEnv
     {
         Directory.CreateDirectory(DataRoot);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataRoot);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(DataRoot, true); } catch { } };
     }
 }
 
