@@ -10,7 +10,7 @@ namespace JalsaVo.Tests;
 public class CalcRegistryTests
 {
     /// <summary>Runs a spec as the form hands it over: every field at its default, some set.</summary>
-    private static CalcOutcome Run(string id, params (string Key, double Value)[] set)
+    internal static CalcOutcome Run(string id, params (string Key, double Value)[] set)
     {
         var spec = CalcRegistry.Get(id)!;
         var numbers = spec.Fields.Where(f => f.Kind == FieldKind.Number).ToDictionary(f => f.Key, f => f.Default);

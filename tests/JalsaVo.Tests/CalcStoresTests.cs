@@ -1,4 +1,3 @@
-using System.Reflection;
 using JalsaVo.History;
 using JalsaVo.Models.Calc;
 
@@ -6,11 +5,6 @@ namespace JalsaVo.Tests;
 
 public class CalcStoresTests
 {
-    /// <summary>The stores read their file once and keep it in a static cache with no public way to
-    /// drop it; clearing the cache makes the next call read the file, as after a restart.</summary>
-    private static void Reload(Type store) =>
-        store.GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
-
     [Fact]
     public void History_keeps_the_newest_200_first_reads_them_back_after_a_reload_and_clears()
     {
@@ -18,14 +12,14 @@ public class CalcStoresTests
         for (var i = 0; i <= 200; i++)
             CalcHistory.Add(new HistoryEntry { CalcId = "run" + i, Results = [new HistRow { Label = "I", Value = i + " A", Emphasize = true }] });
 
-        Reload(typeof(CalcHistory));
+        TestEnv.Reload(typeof(CalcHistory));
         var all = CalcHistory.All();
         Assert.Equal(200, all.Count);
         Assert.Equal(("run200", "200 A"), (all[0].CalcId, all[0].Highlight));
         Assert.Equal("run1", all[^1].CalcId);
 
         CalcHistory.Clear();
-        Reload(typeof(CalcHistory));
+        TestEnv.Reload(typeof(CalcHistory));
         Assert.Empty(CalcHistory.All());
     }
 
@@ -47,7 +41,7 @@ public class CalcStoresTests
 
         PinnedValues.Remove(new PinnedValue { Name = "I", RawValue = 100, Quantity = Quantity.CurrentA, SourceTool = "Load Calculation" });
         PinnedValues.Remove(twin);
-        Reload(typeof(PinnedValues));
+        TestEnv.Reload(typeof(PinnedValues));
         Assert.Equal([4.0, 100.0], PinnedValues.All().Select(p => p.RawValue));
     }
 }

@@ -10,7 +10,7 @@ namespace JalsaVo.Tests;
 public sealed class LicenseTests : IDisposable
 {
     private const string Key = "JV-TEST-0000-1111-2222";
-    private static readonly string StateFile = Path.Combine(
+    internal static readonly string StateFile = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PRIRONOR JalsaVo", "license.json");
 
     private readonly LicenseManager _license = new();

@@ -35,7 +35,7 @@ public class ProfileAndUpdateTests
     [Fact]
     public void A_profile_saved_under_one_key_is_not_handed_out_under_another()
     {
-        var state = Path.Combine(TestEnv.DataRoot, "PRIRONOR JalsaVo", "license.json");
+        var state = LicenseTests.StateFile;
         Directory.CreateDirectory(Path.GetDirectoryName(state)!);
         try
         {

@@ -1,4 +1,3 @@
-using System.Reflection;
 using JalsaVo.Calc;
 using JalsaVo.History;
 using JalsaVo.Models.Calc;
@@ -43,8 +42,7 @@ public class ProjectStoreTests
         return new CalcInputs(numbers, choices);
     }
 
-    private static void Reload() =>
-        typeof(ProjectStore).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+    private static void Reload() => TestEnv.Reload(typeof(ProjectStore));
 
     [Fact]
     public void A_project_keeps_its_runs_across_a_reload_and_updates_them_in_place()

@@ -14,9 +14,7 @@ public class ReportTests
     private static (CalcSpec Spec, List<CalcReportRow> Inputs, CalcOutcome Outcome) Run(string id)
     {
         var spec = CalcRegistry.Get(id)!;
-        var outcome = spec.Compute(new CalcInputs(
-            spec.Fields.Where(f => f.Kind != FieldKind.Choice).ToDictionary(f => f.Key, f => f.Default),
-            spec.Fields.Where(f => f.Kind == FieldKind.Choice).ToDictionary(f => f.Key, f => f.DefaultChoice)));
+        var outcome = CalcRegistryTests.Run(id);
         var inputs = spec.Fields.Select(f => new CalcReportRow(f.Label,
             f.Kind == FieldKind.Choice ? f.Choices![f.DefaultChoice] : f.Default.ToString("0.####"))).ToList();
         return (spec, inputs, outcome);

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -21,6 +22,11 @@ internal static class TestEnv
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataRoot);
         AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(DataRoot, true); } catch { } };
     }
+
+    /// <summary>The stores read their file once and keep it in a static cache with no public way to
+    /// drop it; clearing the cache makes the next call read the file, as after a restart.</summary>
+    public static void Reload(Type store) =>
+        store.GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
 }
 
 /// <summary>A platform on 127.0.0.1 that the app reaches through platform-url.txt beside the test
