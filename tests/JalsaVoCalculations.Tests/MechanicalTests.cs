@@ -78,9 +78,10 @@ public class MechanicalTests
     }
 
     [Fact]
-    public void HeatLoss_fabric_580W_plus_infiltration_330W_plus_10pct()
+    public void HeatLoss_fabric_580W_infiltration_330W_ventilation_330W_plus_10pct()
     {
-        // Comment example: (0.3·50 + 1.4·10)·20 = 580 W; 0.33·0.5·100·20 = 330 W; 910·1.1 = 1001 W.
+        // (0.3·50 + 1.4·10)·20 = 580 W; infiltration 0.33·0.5·100·20 = 330 W; ventilation 0.33·50·20 = 330 W;
+        // 1240·1.1 = 1364 W.
         var r = HeatLossCalculator.Calculate(new HeatLossInput
         {
             EnvelopeAreaM2 = 50, EnvelopeU = 0.3, GlassAreaM2 = 10, GlassU = 1.4, DeltaT = 20,
