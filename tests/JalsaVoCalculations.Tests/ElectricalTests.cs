@@ -126,6 +126,15 @@ public class ElectricalTests
     }
 
     [Fact]
+    public void CircuitBreaker_420A_takes_the_standard_500A_not_630A()
+    {
+        var r = CircuitBreakerCalculator.Calculate(new BreakerInput { DesignCurrentA = 420, CableAmpacityA = 520 });
+
+        Assert.Equal(500, r.RecommendedRatingA);
+        Assert.True(r.InBelowIz);
+    }
+
+    [Fact]
     public void Conduit_three_10mm_cables_need_32mm()
     {
         // Comment example: 235.6 mm² / 0.40 = 589 mm² → Ø 27.4 mm → 32 mm; 32/10 = 3.2 is a jam ratio.

@@ -30,7 +30,7 @@ public static class CircuitBreakerCalculator
     private static readonly double[] Standard =
     [
         6, 10, 16, 20, 25, 32, 40, 50, 63, 80,
-        100, 125, 160, 200, 250, 315, 400, 630, 800, 1000, 1250, 1600
+        100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600
     ];
 
     /// <summary>
