@@ -20,7 +20,8 @@ public sealed class SheetSession : IAsyncDisposable
     private CancellationTokenSource? _debounce;
     private volatile bool _uploading;
     private volatile bool _disposed;
-    private DateTime _lastUploadUtc = DateTime.MinValue;
+    private volatile bool _pending;
+    private DateTime _lastUploadUtc;
 
     public string LocalPath => _localPath;
     public string Name => _item.Name;
@@ -31,6 +32,9 @@ public sealed class SheetSession : IAsyncDisposable
         _item = item;
         _localPath = localPath;
         _owner = owner;
+        // The downloaded copy counts as sent, so a sheet closed without edits is not uploaded over
+        // others' changes.
+        _lastUploadUtc = File.GetLastWriteTimeUtc(localPath);
     }
 
     /// <summary>Resolve the shared link, download a local copy, watch it and open it in Excel.</summary>
@@ -104,8 +108,8 @@ public sealed class SheetSession : IAsyncDisposable
 
     private async Task UploadAsync(bool flush = false)
     {
-        // A change arriving mid-upload is dropped, not queued; it is picked up on the next save or
-        // at dispose.
+        // A change arriving mid-upload is queued and uploaded once the running upload ends.
+        if (_uploading) _pending = true;
         if ((_disposed && !flush) || _uploading) return;
         _uploading = true;
         try
@@ -140,6 +144,7 @@ public sealed class SheetSession : IAsyncDisposable
         finally
         {
             _uploading = false;
+            if (_pending && !_disposed) { _pending = false; DebouncedUpload(); }
         }
     }
 
@@ -158,8 +163,8 @@ public sealed class SheetSession : IAsyncDisposable
 
         try
         {
-            // Compares the file's UTC write time with the last successful upload; MinValue means
-            // nothing was uploaded yet.
+            // Compares the file's UTC write time with the last successful upload, or with the
+            // download when nothing was uploaded yet.
             if (File.GetLastWriteTimeUtc(_localPath) > _lastUploadUtc)
             {
                 // Clears the flag so a still-running debounced upload cannot block the final
@@ -192,11 +197,16 @@ public static class SheetSyncManager
         IProgress<string>? progress = null)
     {
         // Two calls before the first completes both miss here and each opens a session; the later
-        // one wins the slot.
+        // one is closed and the first keeps the slot.
         if (Active.TryGetValue(shareUrl, out var existing))
             return existing;
 
         var session = await SheetSession.OpenAsync(App.OneDrive, shareUrl, owner, progress);
+        if (Active.TryGetValue(shareUrl, out existing))
+        {
+            await session.DisposeAsync();
+            return existing;
+        }
         Active[shareUrl] = session;
         return session;
     }
