@@ -16,6 +16,25 @@ public sealed partial class SheetsListPage : Page
 {
     public SheetsListPage() => InitializeComponent();
 
+    // Status handlers this page added to running sessions, removed when the page is left.
+    private readonly List<(SheetSession Session, Action<string> Handler)> _followed = new();
+
+    protected override void OnNavigatedFrom(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
+    {
+        base.OnNavigatedFrom(e);
+        foreach (var (session, handler) in _followed) session.Status -= handler;
+        _followed.Clear();
+    }
+
+    // Shows a session's status lines on this card. TryEnqueue moves each Status update onto this
+    // page's UI thread, whichever thread raises it.
+    private void Follow(SheetSession session, TextBlock status)
+    {
+        Action<string> handler = s => DispatcherQueue.TryEnqueue(() => status.Text = s);
+        session.Status += handler;
+        _followed.Add((session, handler));
+    }
+
     protected override void OnNavigatedTo(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
     {
         base.OnNavigatedTo(e);
@@ -93,6 +112,7 @@ public sealed partial class SheetsListPage : Page
             MinWidth = 130, VerticalAlignment = VerticalAlignment.Center
         };
         if (SheetSyncManager.IsActive(sheet.ShareUrl)) status.Visibility = Visibility.Visible;
+        if (SheetSyncManager.Get(sheet.ShareUrl) is { } running) Follow(running, status);
         // Each handler captures its own card's button and status, so a toggle updates only that
         // card.
         btn.Click += async (_, _) => await ToggleAsync(sheet, btn, status);
@@ -147,9 +167,7 @@ public sealed partial class SheetsListPage : Page
                 var progress = new Progress<string>(s => status.Text = s);
                 var session = await SheetSyncManager.StartAsync(
                     sheet.ShareUrl, App.MainWindowHandle, progress);
-                // TryEnqueue moves each Status update onto this page's UI thread, whichever thread
-                // raises it.
-                session.Status += s => DispatcherQueue.TryEnqueue(() => status.Text = s);
+                Follow(session, status);
                 // Set only after StartAsync returns, so a failed start leaves the card on "Open &
                 // Sync".
                 btn.Content = "Stop & Save";
