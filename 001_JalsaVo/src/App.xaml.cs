@@ -92,8 +92,8 @@ public partial class App : Application
         MainWindowHandle = WinRT.Interop.WindowNative.GetWindowHandle(window);
         window.Activate();
         StartEnforcement();
-        _ = CheckForUpdatesAsync();
-        _ = EnsureProfileAsync(window);
+        var profilePrompt = EnsureProfileAsync(window);
+        _ = CheckForUpdatesAsync(profilePrompt);
     }
 
     // Make sure the customer profile is complete. A complete profile in the cloud
@@ -261,15 +261,24 @@ public partial class App : Application
     }
 
     // Non-blocking startup update probe. Nothing found ⇒ no-op. For mandatory
-    // builds the app exits after the download is opened.
-    private async Task CheckForUpdatesAsync()
+    // builds the app exits after the download is opened. Only one ContentDialog can be open at a
+    // time, so the offer waits for the profile prompt to close and for the window to load.
+    private async Task CheckForUpdatesAsync(Task profilePrompt)
     {
         try
         {
             var info = await Updater.CheckAsync();
+            // WhenAny waits for the prompt without rethrowing its failure.
+            await Task.WhenAny(profilePrompt);
             // The main window can be gone if a lock happened while the probe was running.
             if (info == null || _mainWindow == null) return;
             if (_mainWindow.Content is not FrameworkElement fe) return;
+            if (!fe.IsLoaded)
+            {
+                var loaded = new TaskCompletionSource();
+                fe.Loaded += (_, _) => loaded.TrySetResult();
+                await loaded.Task;
+            }
 
             var dialog = new ContentDialog
             {
