@@ -396,7 +396,7 @@ public sealed partial class CalculatorPage : Page
         }
         catch (Exception ex)
         {
-            ShowError($"Could not save to project: {ex.Message}");
+            ShowActionError($"Could not save to project: {ex.Message}");
         }
     }
 
@@ -422,7 +422,7 @@ public sealed partial class CalculatorPage : Page
         }
         catch (Exception ex)
         {
-            ShowError("Could not share the report: " + ex.Message);
+            ShowActionError("Could not share the report: " + ex.Message);
         }
     }
 
@@ -452,7 +452,7 @@ public sealed partial class CalculatorPage : Page
         }
         catch (Exception ex)
         {
-            ShowError("Could not export PDF: " + ex.Message);
+            ShowActionError("Could not export PDF: " + ex.Message);
         }
     }
 
@@ -662,13 +662,13 @@ public sealed partial class CalculatorPage : Page
     /// <summary>Brief accent flash on a box that just received a linked value.</summary>
     private void Highlight(NumberBox box)
     {
-        // The previous brush is captured first and put back when the timer fires after 1100 ms.
-        var original = box.Background;
+        // The style's brush is put back when the timer fires after 1100 ms; capturing the current
+        // brush would keep the tint of a flash still running.
         var accent = (Windows.UI.Color)Application.Current.Resources["SystemAccentColor"];
         // Alpha 70 of 255 gives a tint of about 27% of the accent colour.
         box.Background = new SolidColorBrush(Windows.UI.Color.FromArgb(70, accent.R, accent.G, accent.B));
         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1100) };
-        timer.Tick += (_, _) => { box.Background = original; timer.Stop(); };
+        timer.Tick += (_, _) => { box.ClearValue(Control.BackgroundProperty); timer.Stop(); };
         timer.Start();
     }
 
@@ -729,6 +729,15 @@ public sealed partial class CalculatorPage : Page
         StatusBar.Message = message;
         StatusBar.IsOpen = true;
         ResultCard.Visibility = Visibility.Visible;
+    }
+
+    /// <summary>A failed save, share or export keeps the valid result and its buttons.</summary>
+    private void ShowActionError(string message)
+    {
+        StatusBar.Severity = InfoBarSeverity.Error;
+        StatusBar.Title = "Action failed";
+        StatusBar.Message = message;
+        StatusBar.IsOpen = true;
     }
 
     /// <summary>References and assumptions for the form card.</summary>
