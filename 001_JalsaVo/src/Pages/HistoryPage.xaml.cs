@@ -206,8 +206,10 @@ public sealed partial class HistoryPage : Page
             // Open the finished file in the default PDF viewer.
             await Launcher.LaunchFileAsync(file);
         }
-        catch
-        { }
+        catch (Exception ex)
+        {
+            await new ContentDialog { XamlRoot = XamlRoot, Title = "Could not export PDF", Content = ex.Message, CloseButtonText = "OK" }.ShowAsync();
+        }
     }
 
     async void Clear_Click(object sender, RoutedEventArgs e)
