@@ -110,7 +110,7 @@ public static class MathParser
     }
 
     private static bool IsClosingContext(Tok next) =>
-        next.Kind == T.RParen;
+        next.Kind is T.RParen or T.Comma;
 
     // unary := - unary | power
     private static MathNode ParseUnary(List<Tok> t, ref int p)
