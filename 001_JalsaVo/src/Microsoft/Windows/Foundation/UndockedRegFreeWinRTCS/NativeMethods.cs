@@ -5,13 +5,13 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
 
     internal static class NativeMethods
     {
-        const string _dllPriority = "Microsoft.WindowsAppRuntime.dll";
+        const string DllName = "Microsoft.WindowsAppRuntime.dll";
 
         /// <summary>
         /// ExactSpelling makes the runtime resolve this exact export name with no A or W suffix. A
         /// nonzero int return signals failure to load the runtime.
         /// </summary>
-        [DllImport(_dllPriority, EntryPoint = "WindowsAppRuntime_EnsureIsLoaded", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        [DllImport(DllName, EntryPoint = "WindowsAppRuntime_EnsureIsLoaded", ExactSpelling = true, CharSet = CharSet.Unicode)]
         internal static extern int WindowsAppRuntime_EnsureIsLoaded();
     }
 }
