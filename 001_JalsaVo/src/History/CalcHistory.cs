@@ -17,10 +17,9 @@ public sealed class HistRow
 }
 
 /// <summary>
-/// One archived tool run — the same record <c>ResultCanvasPanel</c> is built from
-/// (equivalent of the native <c>LogEntry</c>). Persisting this, rather than a bare key/value
-/// pair, is what makes "load result" lossless: reopening a record shows the full Af / Ix /
-/// kern-slip breakdown, steps and assumptions exactly as the sizer page did, not just "Af".
+/// One archived tool run — the rows <c>CalculatorPage</c> showed for it. Persisting this,
+/// rather than a bare key/value pair, is what makes "load result" lossless: reopening a record
+/// shows the full results, steps and assumptions exactly as the calculator page did.
 /// </summary>
 public sealed class HistoryEntry
 {
@@ -35,7 +34,7 @@ public sealed class HistoryEntry
     /// <summary>The results as shown — all rows, with the governing value(s) emphasised.</summary>
     public List<HistRow> Results { get; set; } = [];
 
-    /// <summary>Optional longer structured result (SlopeStabilityResult-style sections).
+    /// <summary>Optional longer structured result (the calculation steps).
     /// Stored as pre-built rows so any tool can feed it without a typed payload.</summary>
     public List<HistRow> Steps { get; set; } = [];
 

@@ -32,8 +32,8 @@ public sealed class UpdateChecker
             bool hasRelease = json["hasRelease"]?.GetValue<bool?>() ?? false;
             int code = json["versionCode"]?.GetValue<int?>() ?? 0;
             // Missing fields read as false and 0, so a partial reply never reports an update; only
-            // a release whose code is above 4 is offered.
-            if (!hasRelease || code <= 4) return null;
+            // a release whose code is above AppInfo.VersionCode is offered.
+            if (!hasRelease || code <= AppInfo.VersionCode) return null;
 
             return new UpdateInfo(
                 json["version"]?.ToString() ?? "",

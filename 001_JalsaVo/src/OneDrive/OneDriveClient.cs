@@ -224,7 +224,6 @@ public sealed class OneDriveClient
         var bytes = Encoding.UTF8.GetBytes(url);
         // Base64url without padding: "+" becomes "-", "/" becomes "_" and trailing "=" are
         // dropped, e.g. "ab?" encodes to "YWI_".
-        var b64 = Convert.ToBase64String(bytes).TrimEnd('=').Replace('/', '_').Replace('+', '-');
-        return "u!" + b64;
+        return "u!" + Convert.ToBase64String(bytes).TrimEnd('=').Replace('/', '_').Replace('+', '-');
     }
 }
