@@ -43,16 +43,16 @@ internal static class MathPdf
         var parts = SeparatorRx.Split(expression);
         container.Column(col =>
         {
-            if (parts.Length == 1) { Line(col.Item(), null, null, parts[0], false); return; }
-            Line(col.Item(), null, parts[1], parts[2], false, lhs: parts[0]);
+            if (parts.Length == 1) { Line(col.Item(), null, parts[0], false); return; }
+            Line(col.Item(), parts[1], parts[2], false, lhs: parts[0]);
             // Later separator and value pairs go on indented lines under the first line. Split
             // with one group always gives an odd count, so no separator is left without a value.
             for (var i = 3; i + 1 < parts.Length; i += 2)
-                Line(col.Item(), null, parts[i], parts[i + 1], indent: true);
+                Line(col.Item(), parts[i], parts[i + 1], indent: true);
         });
     }
 
-    private static void Line(IContainer container, string? b, string? sep, string rhs, bool indent, string? lhs = null)
+    private static void Line(IContainer container, string? sep, string rhs, bool indent, string? lhs = null)
     {
         var c = indent ? container.PaddingLeft(12) : container;
         var lhsNode = lhs == null ? null : Parse(lhs);

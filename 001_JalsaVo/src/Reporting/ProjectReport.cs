@@ -85,13 +85,13 @@ public static class ProjectReport
                         // Blank parts are filtered out before joining, so no separator dangles.
                         // When only OfficeName is set, the line is just that name. When both parts
                         // are blank, the line is skipped.
-                        var line2 = string.Join(" — ", new[] { profile.JobTitle, profile.OfficeName }.Where(s => !string.IsNullOrWhiteSpace(s)));
-                        if (!string.IsNullOrWhiteSpace(line2)) c.Item().Text(line2).FontSize(10).FontColor("#6b7280");
+                        var tagline = string.Join(" — ", new[] { profile.JobTitle, profile.OfficeName }.Where(s => !string.IsNullOrWhiteSpace(s)));
+                        if (!string.IsNullOrWhiteSpace(tagline)) c.Item().Text(tagline).FontSize(10).FontColor("#6b7280");
 
                         // The same filtering applies here. A phone number without an email prints
                         // alone, with no trailing dot separator.
-                        var line3 = string.Join("  ·  ", new[] { profile.Phone, profile.Email }.Where(s => !string.IsNullOrWhiteSpace(s)));
-                        if (!string.IsNullOrWhiteSpace(line3)) c.Item().Text(line3).FontSize(9).FontColor("#9ca3af");
+                        var contact = string.Join("  ·  ", new[] { profile.Phone, profile.Email }.Where(s => !string.IsNullOrWhiteSpace(s)));
+                        if (!string.IsNullOrWhiteSpace(contact)) c.Item().Text(contact).FontSize(9).FontColor("#9ca3af");
 
                         if (!string.IsNullOrWhiteSpace(profile.SyndicateNo)) c.Item().PaddingTop(2).Text("Syndicate no. " + profile.SyndicateNo).FontSize(9).FontColor("#9ca3af");
                     });
@@ -102,8 +102,7 @@ public static class ProjectReport
                 page.Footer().AlignCenter().Text(t =>
                 {
                     t.Span("Developed By ").FontSize(8).FontColor("#9ca3af");
-                    var tt = t.Hyperlink("Example Studio", "https://studio.example");
-                    tt.FontSize(8).Bold().FontColor("#9ca3af");
+                    t.Hyperlink("Example Studio", "https://studio.example").FontSize(8).Bold().FontColor("#9ca3af");
                 });
             });
 
@@ -202,8 +201,7 @@ public static class ProjectReport
             col.Item().PaddingTop(4).AlignCenter().Text(t =>
             {
                 t.Span("Developed By ").FontSize(8).FontColor("#9ca3af");
-                var tt = t.Hyperlink("Example Studio", "https://studio.example");
-                tt.FontSize(8).Bold().FontColor("#9ca3af");
+                t.Hyperlink("Example Studio", "https://studio.example").FontSize(8).Bold().FontColor("#9ca3af");
             });
         });
 }
