@@ -85,8 +85,8 @@ public static class CableSelectionCalculator
             throw new ArgumentException("Grouping derating must be between 0 and 1.", nameof(input));
         }
 
-        // inputCorrigida = Ib / (tempFactor * groupFactor)
-        var inputCorrigida = input.DesignCurrentA / (input.TempDerating * input.GroupingDerating);
+        // correctedCurrentA = Ib / (tempFactor * groupFactor)
+        var correctedCurrentA = input.DesignCurrentA / (input.TempDerating * input.GroupingDerating);
 
         // Only 2 and 3 reach here, so any other count never falls through to the three-conductor
         // table.
@@ -98,11 +98,11 @@ public static class CableSelectionCalculator
         {
             // Equality counts as enough: 27 A required selects 2.5 mm² (27.0 A) with two loaded
             // conductors.
-            if (ampacity >= inputCorrigida)
+            if (ampacity >= correctedCurrentA)
             {
                 return new CableSelectionResult
                 {
-                    RequiredAmpacityA = inputCorrigida,
+                    RequiredAmpacityA = correctedCurrentA,
                     CableAmpacityA = ampacity,
                     CrossSectionMm2 = cableSize,
                     Found = true,
@@ -114,7 +114,7 @@ public static class CableSelectionCalculator
         // RequiredAmpacityA still carries the corrected current.
         return new CableSelectionResult
         {
-            RequiredAmpacityA = inputCorrigida,
+            RequiredAmpacityA = correctedCurrentA,
             CrossSectionMm2 = 0,
             CableAmpacityA = 0,
             Found = false,

@@ -182,7 +182,7 @@ public static class CableSizingCalculator
 
         // Recomputed at the chosen section so the reported drop matches the returned size rather
         // than the smallest drop-passing one.
-        var drop2 = VoltageDropCalculator.Calculate(new VoltageDropInput
+        var chosenDrop = VoltageDropCalculator.Calculate(new VoltageDropInput
         {
             System = input.System,
             Material = input.Material,
@@ -201,7 +201,7 @@ public static class CableSizingCalculator
             DeratedAmpacityA = ampacities[chosenIdx] * tempFactor * grpFactor,
             TempFactor = tempFactor,
             GroupingFactor = grpFactor,
-            VoltageDropPercent = drop2.VoltageDropPercent,
+            VoltageDropPercent = chosenDrop.VoltageDropPercent,
             MinAreaShortCircuitMm2 = minAreaAk,
             Governing = governing,
             Found = true

@@ -8,7 +8,7 @@ namespace JalsaVo.Calculations.Electrical;
 /// <para>
 /// This picks the lowest standard rating that covers the required current and
 /// checks it against the cable's ampacity and the fault level. Pair with
-/// <see cref="LoadFlowCalculator"/> (for Ib), <see cref="CableSelectionCalculator"/> and
+/// <see cref="LoadCalculator"/> (for Ib), <see cref="CableSelectionCalculator"/> and
 /// <see cref="VoltageDropCalculator"/> (for Iz), and
 /// <see cref="ShortCircuitCalculator"/> (for Ik″).
 /// </para>

@@ -165,10 +165,10 @@ public static class LoadCalculator
         double kva = maxDemandKw / input.PowerFactor;
 
         // Current
-        double vdrop = input.ThreePhase ? Math.Sqrt(3) * input.VoltageV : input.VoltageV;
+        double effectiveVoltageV = input.ThreePhase ? Math.Sqrt(3) * input.VoltageV : input.VoltageV;
         // Volts divide kVA × 1000 straight to amps; three-phase uses √3 × line-to-line voltage.
         // Example: 100 kVA at 400 V three-phase is 100000 / 692.8 ≈ 144.3 A.
-        double current = kva * 1000.0 / vdrop;
+        double current = kva * 1000.0 / effectiveVoltageV;
 
         // apply spare margin
         double design = current * (1 + (input.SparePercent / 100));

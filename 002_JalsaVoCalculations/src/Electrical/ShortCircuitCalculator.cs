@@ -119,13 +119,13 @@ public static class ShortCircuitCalculator
 
         // Ik'' = c·U/(√3·Z). The transformer alone in the example gives 1.05·400/(√3·0.0096) ≈
         // 25.3 kA.
-        double ikDoubleFeedA = c * u / (Math.Sqrt(3.0) * totalZ);
+        double ikNetworkA = c * u / (Math.Sqrt(3.0) * totalZ);
         // The motor current is their rated current divided by X'' of 0.25 pu. For 200 kVA at 400 V
         // that is ≈ 289 A / 0.25 ≈ 1.15 kA.
         double ikMotorsA = input.MotorLoadKva > 0
             ? (input.MotorLoadKva * 1000.0 / (Math.Sqrt(3.0) * u)) / MotorSubtransientX
             : 0.0;
-        double ikTotalA = ikDoubleFeedA + ikMotorsA;
+        double ikTotalA = ikNetworkA + ikMotorsA;
 
         // Fator de pico: k = 1.02 + 0.98 · e^(−3·R/X). Quando R → 0 a relação X/R tende a ∞
         // e k → 2 (pior caso); guardado explicitamente para evitar divisão por zero.
@@ -134,11 +134,11 @@ public static class ShortCircuitCalculator
         // 0.98·e^(−0.43) ≈ 1.66.
         double kappa = 1.02 + 0.98 * Math.Exp(-3.0 / xrTotal);
 
-        double ipDoubleFeedA = kappa * Math.Sqrt(2.0) * ikDoubleFeedA;
+        double ipNetworkA = kappa * Math.Sqrt(2.0) * ikNetworkA;
         // The motors use their own fixed kappa, not the one from the network X/R, and their peak
         // is added to the network peak.
         double ipMotorsA = MotorKappa * Math.Sqrt(2.0) * ikMotorsA;
-        double ipTotalA = ipDoubleFeedA + ipMotorsA;
+        double ipTotalA = ipNetworkA + ipMotorsA;
 
         // The MVA figure includes the motor contribution. Ik'' is in amperes here, and dividing by
         // 1e6 converts VA to MVA.

@@ -87,8 +87,7 @@ public static class DuctCalculator
         // Equivalent round diameter comes from A = πD²/4. An area of 0.04 m² gives a D of about
         // 0.226 m.
         double d = Math.Sqrt((4d * area) / Math.PI);  // m
-        double epsMm = input.RoughnessMm;
-        double eps = epsMm / 1000d; // m
+        double eps = input.RoughnessMm / 1000d; // m
 
         // Reynolds number uses the diameter derived from flow and velocity, together with a fixed
         // air viscosity. At 5 m/s, ρ 1.2 and D 0.2 m, Re comes to about 66 000, which is
