@@ -497,7 +497,7 @@ public static partial class CalcRegistry
                 {
                     ("In ≥ Ib", r.InAboveIb, Invariant($"I_n = {r.RecommendedRatingA} A >= {i.DesignCurrentA} A")),
                     ("In ≤ Iz", r.InBelowIz, Invariant($"I_n = {r.RecommendedRatingA} A <= {i.CableAmpacityA} A")),
-                    ("I2 ≤ 1.45·Iz", r.I2WithinCable, Invariant($"I_2 = {r.I2A:0.##} A <= 1.45 * {i.CableAmpacityA} = {1.45 * i.CableAmpacityA:0.##} A")),
+                    ("I2 ≤ 1.45·Iz", r.I2WithinCable, Invariant($"I_2 = {r.I2A:0.##} A <= {CircuitBreakerCalculator.I2Factor} * {i.CableAmpacityA} = {CircuitBreakerCalculator.I2Factor * i.CableAmpacityA:0.##} A")),
                     ("Icu ≥ Ik''", r.BreakingAdequate, Invariant($"I_cu = {i.DeviceIcuKa} kA >= {i.ProspectiveFaultKa} kA")),
                 };
                 var o = new CalcOutcome()
@@ -505,7 +505,7 @@ public static partial class CalcRegistry
                     .Add("Required rating", $"{r.RequiredRatingA:0.#} A")
                     .Add("Conventional operating current I2", $"{r.I2A:0.#} A")
                     .Step("Required rating", Invariant($"I_req = {i.DesignCurrentA} * {i.Factor} = {r.RequiredRatingA:0.#} A"))
-                    .Step("Conventional operating current", Invariant($"I_2 = 1.45 * {r.RecommendedRatingA} = {r.I2A:0.##} A"));
+                    .Step("Conventional operating current", Invariant($"I_2 = {CircuitBreakerCalculator.I2Factor} * {r.RecommendedRatingA} = {r.I2A:0.##} A"));
                 foreach (var (name, ok, line) in checks)
                 {
                     o.Add(name, ok switch { null => "Not checked", true => "OK", false => "Fails" });

@@ -225,9 +225,8 @@ public sealed partial class HistoryPage : Page
             CloseButtonText = "Cancel",
             DefaultButton = ContentDialogButton.Close,
         };
-        var result = await dialog.ShowAsync();
         // Only the primary button clears; Cancel or dismissing keeps the history.
-        if (result == ContentDialogResult.Primary)
+        if (await dialog.ShowAsync() == ContentDialogResult.Primary)
         {
             CalcHistory.Clear();
             // Reload shows the empty-state message and disables the button.

@@ -57,10 +57,10 @@ public sealed partial class ProjectPage : Page
         }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
         // Export and share stay disabled while the project has no calculations.
-        bool has = _project.Calcs.Count > 0;
-        EmptyText.Visibility = has ? Visibility.Collapsed : Visibility.Visible;
-        ExportButton.IsEnabled = has;
-        ShareButton.IsEnabled = has;
+        bool hasCalcs = _project.Calcs.Count > 0;
+        EmptyText.Visibility = hasCalcs ? Visibility.Collapsed : Visibility.Visible;
+        ExportButton.IsEnabled = hasCalcs;
+        ShareButton.IsEnabled = hasCalcs;
 
         // Clear before rebuilding so a reload after a removal doesn't duplicate cards.
         CalcsPanel.Children.Clear();

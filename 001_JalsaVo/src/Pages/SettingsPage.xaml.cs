@@ -15,7 +15,7 @@ public sealed partial class SettingsPage : Page
         InitializeComponent();
         LoadLicense();
         LoadProfile();
-        VersionText.Text = "PRIRONOR JalsaVo  ·  v1.3.0";
+        VersionText.Text = $"PRIRONOR JalsaVo  ·  v{AppInfo.Version}";
     }
 
     private void LoadProfile()
@@ -46,25 +46,25 @@ public sealed partial class SettingsPage : Page
 
     private void LoadLicense()
     {
-        var L = App.License.GetLocalInfo();
+        var license = App.License.GetLocalInfo();
         // When there is no license, the key, type and expiry keep their "—" defaults, and the
         // device shows the current device ID.
-        if (L is null)
+        if (license is null)
         {
             StatusText.Text = "Not activated";
             DeviceText.Text = $"{DeviceId.FriendlyName}  ({DeviceId.Current})";
             return;
         }
-        KeyText.Text = Mask(L.Key);
+        KeyText.Text = Mask(license.Key);
         // Any type other than "subscription" (in any case) or "—" is shown as Lifetime.
-        TypeText.Text = L.LicenseType.Equals("subscription", StringComparison.OrdinalIgnoreCase)
+        TypeText.Text = license.LicenseType.Equals("subscription", StringComparison.OrdinalIgnoreCase)
             ? "Subscription"
-            : L.LicenseType == "—" ? "—" : "Lifetime";
-        ExpiryText.Text = L.SubscriptionEnd is null ? "No expiry (lifetime)"
-            : L.SubscriptionEnd.Value.LocalDateTime.ToString("yyyy-MM-dd");
-        GraceText.Text = L.GraceUntil is null ? "—"
-            : L.GraceUntil.Value.LocalDateTime.ToString("yyyy-MM-dd HH:mm");
-        DeviceText.Text = $"{DeviceId.FriendlyName}  ({L.DeviceId})";
+            : license.LicenseType == "—" ? "—" : "Lifetime";
+        ExpiryText.Text = license.SubscriptionEnd is null ? "No expiry (lifetime)"
+            : license.SubscriptionEnd.Value.LocalDateTime.ToString("yyyy-MM-dd");
+        GraceText.Text = license.GraceUntil is null ? "—"
+            : license.GraceUntil.Value.LocalDateTime.ToString("yyyy-MM-dd HH:mm");
+        DeviceText.Text = $"{DeviceId.FriendlyName}  ({license.DeviceId})";
     }
 
     private static string Mask(string key)
@@ -93,7 +93,7 @@ public sealed partial class SettingsPage : Page
 
             // This must follow ShowUpdate, because ShowUpdate clears the action button.
             UpdateBar.ActionButton = new Button { Content = "Download" };
-            ((Button)UpdateBar.ActionButton).Click += async (_, _) =>
+            UpdateBar.ActionButton.Click += async (_, _) =>
             {
                 if (!string.IsNullOrWhiteSpace(info.DownloadUrl))
                     await Windows.System.Launcher.LaunchUriAsync(new Uri(info.DownloadUrl));

@@ -42,8 +42,7 @@ public sealed partial class SheetsListPage : Page
         // and the title falls back to "Sheets".
         var catId = e.Parameter as string ?? "";
 
-        var catalog = SheetCatalog.Load();
-        var cat = catalog.Category(catId);
+        var cat = SheetCatalog.Load().Category(catId);
         TitleText.Text = cat?.Name ?? "Sheets";
 
         // The warning only informs; cards are still built, and ToggleAsync repeats this check on

@@ -13,14 +13,14 @@ public static class MathParser
             if (toks.Count == 0) return null;
             int pos = 0;
             var node = ParseExpr(toks, ref pos);
-            return toks[pos].Kind == T.End ? node : null;
+            return toks[pos].Kind == TokKind.End ? node : null;
         }
         catch { return null; }
     }
 
     // ---- tokenizer ----
-    private enum T { Num, Ident, Op, LParen, RParen, Comma, End }
-    private sealed record Tok(T Kind, string Text);
+    private enum TokKind { Num, Ident, Op, LParen, RParen, Comma, End }
+    private sealed record Tok(TokKind Kind, string Text);
 
     private static List<Tok> Tokenize(string s)
     {
@@ -42,7 +42,7 @@ public static class MathParser
                     while (i < s.Length && char.IsDigit(s[i])) i++;
                 }
                 if (i < s.Length && s[i] == '%') i++; // trailing percent stays with the number
-                list.Add(new Tok(T.Num, s[st..i]));
+                list.Add(new Tok(TokKind.Num, s[st..i]));
                 continue;
             }
             // % immediately followed by a unit name => percentage sign (4.5%A)
@@ -51,7 +51,7 @@ public static class MathParser
                 int st = i;
                 i++;
                 while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_')) i++;
-                list.Add(new Tok(T.Ident, s[st..i]));
+                list.Add(new Tok(TokKind.Ident, s[st..i]));
                 continue;
             }
             if (char.IsLetter(c) || c == '_')
@@ -59,16 +59,16 @@ public static class MathParser
                 int st = i;
                 while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_' || s[i] == '\'')) i++;
                 if (i < s.Length && s[i] == '%') i++; // "NYY%": trailing percent is a sign, not an op
-                list.Add(new Tok(T.Ident, s[st..i]));
+                list.Add(new Tok(TokKind.Ident, s[st..i]));
                 continue;
             }
-            if (c == '(') { list.Add(new Tok(T.LParen, "(")); i++; continue; }
-            if (c == ')') { list.Add(new Tok(T.RParen, ")")); i++; continue; }
-            if (c == ',') { list.Add(new Tok(T.Comma, ",")); i++; continue; }
-            if (c == '+' || c == '-' || c == '*' || c == '/' || c == '^') { list.Add(new Tok(T.Op, c.ToString())); i++; continue; }
+            if (c == '(') { list.Add(new Tok(TokKind.LParen, "(")); i++; continue; }
+            if (c == ')') { list.Add(new Tok(TokKind.RParen, ")")); i++; continue; }
+            if (c == ',') { list.Add(new Tok(TokKind.Comma, ",")); i++; continue; }
+            if (c == '+' || c == '-' || c == '*' || c == '/' || c == '^') { list.Add(new Tok(TokKind.Op, c.ToString())); i++; continue; }
             throw new FormatException($"unexpected char '{c}'");
         }
-        list.Add(new Tok(T.End, ""));
+        list.Add(new Tok(TokKind.End, ""));
         return list;
     }
 
@@ -77,7 +77,7 @@ public static class MathParser
     private static MathNode ParseExpr(List<Tok> t, ref int p)
     {
         var left = ParseTerm(t, ref p);
-        while (t[p].Kind == T.Op && (t[p].Text == "+" || t[p].Text == "-"))
+        while (t[p].Kind == TokKind.Op && (t[p].Text == "+" || t[p].Text == "-"))
         {
             char op = t[p].Text[0]; p++;
             var right = ParseTerm(t, ref p);
@@ -90,17 +90,17 @@ public static class MathParser
     private static MathNode ParseTerm(List<Tok> t, ref int p)
     {
         var left = ParseUnary(t, ref p);
-        while (t[p].Kind == T.Op && (t[p].Text == "*" || t[p].Text == "/"))
+        while (t[p].Kind == TokKind.Op && (t[p].Text == "*" || t[p].Text == "/"))
         {
             char op = t[p].Text[0]; p++;
             var right = ParseUnary(t, ref p);
             left = new BinaryNode { Op = op, Left = left, Right = right };
         }
         // postfix unit annotation: 120 V  /  380A  /  5.6 kA
-        if (t[p].Kind == T.Ident && !Functions.Contains(t[p].Text))
+        if (t[p].Kind == TokKind.Ident && !Functions.Contains(t[p].Text))
         {
             // unit at end or before a closing context
-            if (t[p + 1].Kind == T.End || IsClosingContext(t[p + 1]))
+            if (t[p + 1].Kind == TokKind.End || IsClosingContext(t[p + 1]))
             {
                 string unit = t[p].Text; p++;
                 return new UnitNode { Value = left, Unit = unit };
@@ -110,18 +110,18 @@ public static class MathParser
     }
 
     private static bool IsClosingContext(Tok next) =>
-        next.Kind is T.RParen or T.Comma;
+        next.Kind is TokKind.RParen or TokKind.Comma;
 
     // unary := - unary | power
     private static MathNode ParseUnary(List<Tok> t, ref int p)
     {
-        if (t[p].Kind == T.Op && t[p].Text == "-")
+        if (t[p].Kind == TokKind.Op && t[p].Text == "-")
         {
             p++;
             return new NegNode { Operand = ParseUnary(t, ref p) };
         }
         // unary plus is a no-op
-        if (t[p].Kind == T.Op && t[p].Text == "+")
+        if (t[p].Kind == TokKind.Op && t[p].Text == "+")
         {
             p++;
             return ParseUnary(t, ref p);
@@ -133,7 +133,7 @@ public static class MathParser
     private static MathNode ParsePower(List<Tok> t, ref int p)
     {
         var b = ParsePrimary(t, ref p);
-        if (t[p].Kind == T.Op && t[p].Text == "^")
+        if (t[p].Kind == TokKind.Op && t[p].Text == "^")
         {
             p++;
             var e = ParseUnary(t, ref p);
@@ -145,37 +145,37 @@ public static class MathParser
     private static MathNode ParsePrimary(List<Tok> t, ref int p)
     {
         var tok = t[p];
-        if (tok.Kind == T.Num)
+        if (tok.Kind == TokKind.Num)
         {
             p++;
             return new NumberNode { Text = tok.Text };
         }
-        if (tok.Kind == T.Ident)
+        if (tok.Kind == TokKind.Ident)
         {
             // function call?
-            if (t[p + 1].Kind == T.LParen)
+            if (t[p + 1].Kind == TokKind.LParen)
             {
                 string name = tok.Text;
                 p += 2;
                 var args = new List<MathNode> { ParseExpr(t, ref p) };
-                while (t[p].Kind == T.Comma) { p++; args.Add(ParseExpr(t, ref p)); }
-                Expect(t, ref p, T.RParen);
+                while (t[p].Kind == TokKind.Comma) { p++; args.Add(ParseExpr(t, ref p)); }
+                Expect(t, ref p, TokKind.RParen);
                 return new FuncNode { Name = name, Args = args };
             }
             p++;
             return new IdentNode { Text = tok.Text };
         }
-        if (tok.Kind == T.LParen)
+        if (tok.Kind == TokKind.LParen)
         {
             p++;
             var inner = ParseExpr(t, ref p);
-            Expect(t, ref p, T.RParen);
+            Expect(t, ref p, TokKind.RParen);
             return new ParenNode { Inner = inner };
         }
         throw new FormatException("unexpected token");
     }
 
-    private static void Expect(List<Tok> t, ref int p, T kind)
+    private static void Expect(List<Tok> t, ref int p, TokKind kind)
     {
         if (t[p].Kind != kind) throw new FormatException($"expected {kind}");
         p++;

@@ -28,7 +28,7 @@ public sealed partial class CalculatorPage : Page
     private CalcOutcome _lastOutcome;
     private string _projectId;       // set when opened from a project
     private string _projectCalcEntryId;
-    private Flyout TrayFlyout;
+    private Flyout _trayFlyout;
     private readonly Dictionary<string, NumberBox> _numberBoxes = new();
     private readonly Dictionary<string, ComboBox> _comboBoxes = new();
 
@@ -635,7 +635,7 @@ public sealed partial class CalculatorPage : Page
                 text.Children.Add(new TextBlock { Text = pinned.Display + "  (" + QuantityInfo.Label(pinned.Quantity) + ")", FontWeight = FontWeights.SemiBold });
                 text.Children.Add(new TextBlock { Text = pinned.Name + " — " + pinned.SourceTool, FontSize = 11.5, Opacity = 0.65, TextWrapping = TextWrapping.Wrap });
                 var remove = SmallIconButton(0xE74D, "Remove");
-                remove.Click += (_, _) => { PinnedValues.Remove(pinned); RefreshTrayButton(); TrayFlyout?.Hide(); };
+                remove.Click += (_, _) => { PinnedValues.Remove(pinned); RefreshTrayButton(); _trayFlyout?.Hide(); };
                 Grid.SetColumn(remove, 1);
                 grid.Children.Add(text);
                 grid.Children.Add(remove);
@@ -643,14 +643,14 @@ public sealed partial class CalculatorPage : Page
             }
 
             var clear = new HyperlinkButton { Content = "Clear all", Margin = new Thickness(0, 4, 0, 0) };
-            clear.Click += (_, _) => { PinnedValues.Clear(); RefreshTrayButton(); TrayFlyout?.Hide(); };
+            clear.Click += (_, _) => { PinnedValues.Clear(); RefreshTrayButton(); _trayFlyout?.Hide(); };
             panel.Children.Add(clear);
         }
 
         // A new flyout is made on every open. The field keeps the latest one so the remove and
         // clear handlers can hide it.
-        TrayFlyout = new Flyout { Content = new ScrollViewer { Content = panel, MaxHeight = 420, HorizontalScrollMode = ScrollMode.Disabled } };
-        TrayFlyout.ShowAt(TrayButton);
+        _trayFlyout = new Flyout { Content = new ScrollViewer { Content = panel, MaxHeight = 420, HorizontalScrollMode = ScrollMode.Disabled } };
+        _trayFlyout.ShowAt(TrayButton);
     }
 
     private void RefreshTrayButton()
